@@ -10,7 +10,6 @@ namespace RoR2
 {
 	public enum BodyIndex
 	{
-		None = -1,
 	}
 
 	/// <summary>
